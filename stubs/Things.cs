@@ -79,10 +79,10 @@ namespace Verse
         {
         }
 
-        /// <summary>The def's outcome doers run, then the stack shrinks by count.</summary>
+        /// <summary>The def's outcome doers run, then the stack shrinks by count, all of it if unset.</summary>
         public void Ingested(Pawn ingester, int count)
         {
-            count = Math.Min(Math.Max(count, 1), stackCount);
+            count = count > 0 ? Math.Min(count, stackCount) : stackCount;
             foreach (IngestionOutcomeDoer doer in def.ingestible.outcomeDoers)
             {
                 doer.DoIngestionOutcome(ingester, this, count);

@@ -63,12 +63,12 @@ namespace WhereIsDrinks.Tests
             Map map = Host.NewMap();
             Pawn colonist = Host.Spawn(map, true, Faction.OfPlayer, 0.35f);
             Thing river = Host.SpawnItem(map, "WID_WaterRiver", 6, 5);
-            Thing clean = Host.SpawnItem(map, "WID_WaterClean", 10, 10);
+            Thing clean = Host.SpawnItem(map, "WID_WaterClean", 10, 10, 2);
             Thing farClean = Host.SpawnItem(map, "WID_WaterClean", 14, 14);
 
             Host.Ticks(601);
 
-            Assert.True(clean.Destroyed);
+            Assert.Equal(1, clean.stackCount);
             Assert.False(river.Destroyed || farClean.Destroyed);
             Assert.True(Host.Thirst(colonist).CurLevel > 0.9f);
         }
