@@ -159,7 +159,7 @@ namespace WhereIsDrinks
 
         private bool CanPawnAutoDrink()
         {
-            if (pawn == null || pawn.Dead || pawn.Downed || pawn.Map == null || pawn.jobs == null)
+            if (pawn == null || pawn.Dead || pawn.Downed || pawn.Map == null || pawn.jobs == null || pawn.InMentalState || !pawn.Awake())
             {
                 return false;
             }

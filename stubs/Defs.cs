@@ -134,6 +134,7 @@ namespace Verse.AI
     {
         public static JobDef Ingest = new JobDef { defName = "Ingest", label = "ingest" };
         public static JobDef DoBill = new JobDef { defName = "DoBill", label = "do bill" };
+        public static JobDef LayDown = new JobDef { defName = "LayDown", label = "lay down" };
     }
 }
 

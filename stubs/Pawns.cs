@@ -33,6 +33,7 @@ namespace Verse
         public DevelopmentalStage DevelopmentalStage;
         public bool Dead;
         public bool Downed;
+        public bool InMentalState;
         public bool Suspended;
         public bool IsPrisonerOfColony;
         public bool IsSlaveOfColony;
@@ -248,6 +249,15 @@ namespace RimWorld
     }
 
     public record Bill(RecipeDef recipe);
+
+    public static class RestUtility
+    {
+        /// <summary>A pawn sleeps while its job is LayDown.</summary>
+        public static bool Awake(this Pawn p)
+        {
+            return p.CurJob?.def != JobDefOf.LayDown;
+        }
+    }
 }
 
 namespace Verse.AI

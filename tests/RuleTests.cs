@@ -70,6 +70,8 @@ namespace WhereIsDrinks.Tests
         [InlineData("already drinking")]
         [InlineData("forbidden")]
         [InlineData("reserved")]
+        [InlineData("asleep")]
+        [InlineData("in a mental state")]
         public void AutoDrinkHoldsBack(string state)
         {
             Map map = Host.NewMap();
@@ -82,9 +84,14 @@ namespace WhereIsDrinks.Tests
             }
             pawn.drafter.Drafted = state == "drafted";
             pawn.Downed = state == "downed";
+            pawn.InMentalState = state == "in a mental state";
             if (state.EndsWith("job") || state.StartsWith("already"))
             {
                 pawn.jobs.curJob = new Job { def = state.EndsWith("job") ? JobDefOf.DoBill : JobDefOf.Ingest, playerForced = state.EndsWith("job") };
+            }
+            if (state == "asleep")
+            {
+                pawn.jobs.curJob = new Job { def = JobDefOf.LayDown };
             }
             Job before = pawn.CurJob;
 
