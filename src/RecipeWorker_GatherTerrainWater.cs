@@ -49,7 +49,7 @@ namespace WhereIsDrinks
             {
                 Messages.Message(
                     "採水できる水地形が周囲1〜3マスにありません。現在のテスト版では川・海・沼・汚染水・生水・温泉水（試作）に対応しています。",
-                    barrel != null ? (LookTargets)barrel : (LookTargets)billDoer,
+                    barrel != null ? barrel : billDoer,
                     MessageTypeDefOf.RejectInput,
                     false);
                 return;
@@ -73,7 +73,7 @@ namespace WhereIsDrinks
 
             Messages.Message(
                 result.SuccessMessage,
-                (LookTargets)(Thing)product,
+                product,
                 MessageTypeDefOf.TaskCompletion,
                 false);
         }
@@ -181,8 +181,8 @@ namespace WhereIsDrinks
             }
 
             // Toxic / Polluted / Waste を含む独自地形は、汚染水域として扱う。
-            if (((ContainsAny(def, "Polluted", "Toxic", "Waste") && ContainsAny(def, "Water", "Liquid")) ||
-                 ContainsAny(label, "汚染", "毒", "waste", "polluted")))
+            if ((ContainsAny(def, "Polluted", "Toxic", "Waste") && ContainsAny(def, "Water", "Liquid")) ||
+                ContainsAny(label, "汚染", "毒", "waste", "polluted"))
             {
                 // Reached when the def name holds both a contamination word and a water word, so a
                 // plain Toxic floor doesn't count, or when the label alone contains one of the
