@@ -68,8 +68,7 @@ namespace WhereIsDrinks
             Thing product = ThingMaker.MakeThing(productDef);
             product.stackCount = ProductCount;
 
-            IntVec3 dropCell = barrel != null ? barrel.Position : billDoer.Position;
-            GenPlace.TryPlaceThing(product, dropCell, map, ThingPlaceMode.Near);
+            GenPlace.TryPlaceThing(product, center, map, ThingPlaceMode.Near);
 
             Messages.Message(
                 result.SuccessMessage,
